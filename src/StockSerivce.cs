@@ -1,0 +1,21 @@
+using DORDEBEX_Core.BaseServices;
+using DORDEBEX_IStockService;
+
+namespace ZalteNix
+{
+    /// <summary>
+    /// Groups the stock header and stock detail services under a single dependency.
+    /// </summary>
+    public class StockSerivce : IStockService
+    {
+        public IStockInfoDetailService StockInfoDetailService { get; }
+
+        public IStockInfoService StockInfoService { get; }
+
+        public StockSerivce(IStockInfoDetailService stockInfoDetailService,IStockInfoService stockInfoService)
+        {
+            StockInfoDetailService = stockInfoDetailService;
+            StockInfoService = stockInfoService;
+        }
+    }
+}
