@@ -106,9 +106,8 @@ namespace ZalteNix
                 // line message.
                 materielCode=inboundOrderDetail.MaterielCode;
                 inboundOrderDetail.ReceiptQuantity++;
-                // Completion compares OverInQuantity, not the ReceiptQuantity just incremented,
-                // with the ordered quantity.
-                inboundOrderDetail.OrderDetailStatus = inboundOrderDetail.OverInQuantity == inboundOrderDetail.OrderQuantity ? OrderDetailStatusEnum.HaveFinished.ObjToInt() : OrderDetailStatusEnum.Receiving.ObjToInt();
+                // Completion compares the ReceiptQuantity just incremented with the ordered quantity.
+                inboundOrderDetail.OrderDetailStatus = inboundOrderDetail.ReceiptQuantity == inboundOrderDetail.OrderQuantity ? OrderDetailStatusEnum.HaveFinished.ObjToInt() : OrderDetailStatusEnum.Receiving.ObjToInt();
 
                 // The order is completed only when every detail is finished; otherwise it moves
                 // from waiting to inbounding, and other statuses are left alone.
