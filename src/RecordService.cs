@@ -34,7 +34,6 @@ namespace ZalteNix
                 _unitOfWorkManage.GetDbClient().Insertable(new Dt_StockQuantityChangeRecord
                 {
                     StockId = stockInfo.Id,
-                    PalletCode = stockInfo.PalletCode,
                     MaterielCode = detail.MaterielCode,
                     BatchNo = detail.BatchNo,
                     ChangeQuantity = detail.StockQuantity,

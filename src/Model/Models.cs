@@ -52,7 +52,6 @@ namespace DORDEBEX_Model.Models
         [SugarColumn(IsPrimaryKey = true, IsIdentity = true)]
         public int Id { get; set; }
         public int StockId { get; set; }
-        public string PalletCode { get; set; }
         public string MaterielCode { get; set; }
         public string BatchNo { get; set; }
         public decimal ChangeQuantity { get; set; }
