@@ -27,6 +27,7 @@ namespace ZalteNix.Tests
         {
             _db.Dispose();
             _factory.Dispose();
+            File.Delete(_file);
         }
 
         private T Add<T>(T row) => _db.Insertable(row).ExecuteReturnEntity();
