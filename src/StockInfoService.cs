@@ -257,8 +257,8 @@ namespace ZalteNix
             }
             catch (Exception)
             {
-                // Any query failure yields null rather than an empty list.
-                return null;
+                // A query failure reaches the caller rather than passing as null.
+                throw;
             }
         }
         /// <summary>

@@ -131,6 +131,12 @@ namespace ZalteNix.Tests
             Stock("S4", "L3", StockStatusEmun.Sealed, "M2");
             var view = Assert.Single((await Get("StockInfo/GetStockSelectViews?materielCode=M1")).EnumerateArray());
             Assert.Equal(("L1", "S1,S2", 10m), (view.GetProperty("locationCode").GetString(), view.GetProperty("palletCode").GetString(), view.GetProperty("useableQuantity").GetDecimal()));
+            using (var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + _file))
+            {
+                connection.Open();
+                new Microsoft.Data.Sqlite.SqliteCommand("DROP TABLE Dt_StockInfoDetail", connection).ExecuteNonQuery();
+            }
+            Assert.Equal(500, (int)(await _client.GetAsync("api/StockInfo/GetStockSelectViews?materielCode=M1")).StatusCode);
         }
 
         [Fact]
