@@ -6,13 +6,13 @@ namespace ZalteNix
     /// <summary>
     /// Groups the stock header and stock detail services under a single dependency.
     /// </summary>
-    public class StockSerivce : IStockService
+    public class StockService : IStockService
     {
         public IStockInfoDetailService StockInfoDetailService { get; }
 
         public IStockInfoService StockInfoService { get; }
 
-        public StockSerivce(IStockInfoDetailService stockInfoDetailService,IStockInfoService stockInfoService)
+        public StockService(IStockInfoDetailService stockInfoDetailService,IStockInfoService stockInfoService)
         {
             StockInfoDetailService = stockInfoDetailService;
             StockInfoService = stockInfoService;
