@@ -38,7 +38,7 @@ namespace ZalteNix
                     throw new Exception("未找到信息");
                 // One detail with a status above 组盘暂存 rejects the whole batch, so no keys are
                 // deleted at all.
-                if (dt_StockInfoDetails.FirstOrDefault(x => x.Status > StockStatusEmun.组盘暂存.ObjToInt()) != null)
+                if (dt_StockInfoDetails.FirstOrDefault(x => x.Status > StockStatusEnum.组盘暂存.ObjToInt()) != null)
                     throw new Exception("库存明细状态不为组盘暂存暂不能删除");
                 List<int> StockIds = dt_StockInfoDetails.Select(x => x.StockId).ToList();
 
@@ -144,11 +144,11 @@ namespace ZalteNix
             // BatchNo. Only details in 入库中 or 出库中 are returned.
             if (BatchNo != null)
             {
-                dt_StockInfoDetail = BaseDal.QueryFirst(x => x.OrderNo == OrderNo && x.BatchNo == BatchNo && (x.Status == StockStatusEmun.入库中.ObjToInt() || x.Status == StockStatusEmun.出库中.ObjToInt()));
+                dt_StockInfoDetail = BaseDal.QueryFirst(x => x.OrderNo == OrderNo && x.BatchNo == BatchNo && (x.Status == StockStatusEnum.入库中.ObjToInt() || x.Status == StockStatusEnum.出库中.ObjToInt()));
             }
             else
             {
-                dt_StockInfoDetail = BaseDal.QueryFirst(x => x.OrderNo == OrderNo && (x.Status == StockStatusEmun.入库中.ObjToInt() || x.Status == StockStatusEmun.出库中.ObjToInt()));
+                dt_StockInfoDetail = BaseDal.QueryFirst(x => x.OrderNo == OrderNo && (x.Status == StockStatusEnum.入库中.ObjToInt() || x.Status == StockStatusEnum.出库中.ObjToInt()));
             }
             return dt_StockInfoDetail;
         }
@@ -195,11 +195,11 @@ namespace ZalteNix
             // Same filtering as Get_StockInfoDetail, but returns every match instead of the first.
             if (BatchNo != null)
             {
-                dt_StockInfoDetails = BaseDal.QueryData(x => x.OrderNo == OrderNo && x.BatchNo == BatchNo && (x.Status == StockStatusEmun.入库中.ObjToInt() || x.Status == StockStatusEmun.出库中.ObjToInt()));
+                dt_StockInfoDetails = BaseDal.QueryData(x => x.OrderNo == OrderNo && x.BatchNo == BatchNo && (x.Status == StockStatusEnum.入库中.ObjToInt() || x.Status == StockStatusEnum.出库中.ObjToInt()));
             }
             else
             {
-                dt_StockInfoDetails = BaseDal.QueryData(x => x.OrderNo == OrderNo && (x.Status == StockStatusEmun.入库中.ObjToInt() || x.Status == StockStatusEmun.出库中.ObjToInt()));
+                dt_StockInfoDetails = BaseDal.QueryData(x => x.OrderNo == OrderNo && (x.Status == StockStatusEnum.入库中.ObjToInt() || x.Status == StockStatusEnum.出库中.ObjToInt()));
             }
             return dt_StockInfoDetails;
         }

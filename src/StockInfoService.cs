@@ -57,7 +57,7 @@ namespace ZalteNix
                 var stockInfo = new Dt_StockInfo
                 {
                     PalletCode = palletCode,
-                    StockStatus = StockStatusEmun.InStock.ObjToInt(),
+                    StockStatus = StockStatusEnum.InStock.ObjToInt(),
                     Creater = "System",
                     Details = new List<Dt_StockInfoDetail>()
                 };
@@ -65,7 +65,7 @@ namespace ZalteNix
                 // as yyMMdd, with "E" added to the batch.
                 var stockDetail = new Dt_StockInfoDetail
                 {
-                    Status = StockStatusEmun.InStock.ObjToInt(),
+                    Status = StockStatusEnum.InStock.ObjToInt(),
                     OrderNo = DateTime.Now.ToString("yyMMdd"),
                     StockId = stockInfo.Id != 0 ? stockInfo.Id : 0,
                     MaterielName = materiel.MaterielName,
@@ -136,14 +136,14 @@ namespace ZalteNix
                     StockQuantity = 1,
                     SerialNumber = "",
                     Creater = "System",
-                    Status = StockStatusEmun.In.ObjToInt()
+                    Status = StockStatusEnum.In.ObjToInt()
                 };
                 // Header fields are filled only for a new, unsaved header; an existing pallet just
                 // gets one more detail.
                 if (stockInfo.Id == 0)
                 {
                     stockInfo.PalletCode = productionlineDTO.Barcode;
-                    stockInfo.StockStatus = StockStatusEmun.In.ObjToInt();
+                    stockInfo.StockStatus = StockStatusEnum.In.ObjToInt();
                     stockInfo.Creater = "System";
                     stockInfo.Remark = productionlineDTO.productQty;
                 }
@@ -242,8 +242,8 @@ namespace ZalteNix
                                     UseableQuantity = detail.StockQuantity,
                                     BatchNo = detail.BatchNo
                                 },
-                                a => a.StockStatus == StockStatusEmun.Sealed.ObjToInt(),
-                                b => b.Status == StockStatusEmun.Sealed.ObjToInt() && b.MaterielCode == materielCode,
+                                a => a.StockStatus == StockStatusEnum.Sealed.ObjToInt(),
+                                b => b.Status == StockStatusEnum.Sealed.ObjToInt() && b.MaterielCode == materielCode,
                                 x => true).GroupBy(x => x.LocationCode).Select(x => new StockSelectViewDTO
                                 {
                                     LocationCode = x.FirstOrDefault()?.LocationCode ?? "",

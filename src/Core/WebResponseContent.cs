@@ -82,7 +82,7 @@ namespace DORDEBEX_Core.Utilities
 
 namespace DORDEBEX_Core.Enums
 {
-    public enum StockStatusEmun
+    public enum StockStatusEnum
     {
         组盘暂存 = 0,
         In = 组盘暂存,

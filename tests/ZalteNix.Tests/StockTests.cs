@@ -37,7 +37,7 @@ namespace ZalteNix.Tests
             await (await _client.PostAsJsonAsync("api/" + url, body)).Content.ReadFromJsonAsync<JsonElement>();
         private static string[] Pallets(JsonElement stocks) => stocks.EnumerateArray().Select(x => x.GetProperty("palletCode").GetString()).ToArray();
 
-        private Dt_StockInfo Stock(string pallet, string location, StockStatusEmun status, string materiel = "M1", int day = 1)
+        private Dt_StockInfo Stock(string pallet, string location, StockStatusEnum status, string materiel = "M1", int day = 1)
         {
             var stock = Add(new Dt_StockInfo { PalletCode = pallet, LocationCode = location, StockStatus = (int)status, InDate = new DateTime(2026, 1, day) });
             Add(new Dt_StockInfoDetail { StockId = stock.Id, OrderNo = "O1", BatchNo = "B" + day, MaterielCode = materiel, StockQuantity = 5, Status = (int)status, SerialNumber = pallet });
@@ -71,7 +71,7 @@ namespace ZalteNix.Tests
         [Fact]
         public async Task GetStockByPalletCode_ReturnsStockWithDetails()
         {
-            var stock = Stock("P1", "L1", StockStatusEmun.InStock);
+            var stock = Stock("P1", "L1", StockStatusEnum.InStock);
             Add(new Dt_StockInfoDetail { StockId = stock.Id, MaterielCode = "M2" });
             Assert.Equal(2, (await Get("StockInfo/GetStockByPalletCode?palletCode=P1")).GetProperty("details").GetArrayLength());
             Assert.Equal(JsonValueKind.Null, (await Get("StockInfo/GetStockByPalletCode?palletCode=P9")).ValueKind);
@@ -117,18 +117,18 @@ namespace ZalteNix.Tests
         public async Task GetUseableStocks_KeepsOutStockBehindAnythingDisabled()
         {
             Layout();
-            foreach (var location in new[] { "L1", "L2", "L3", "L4", "L5" }) Stock("S" + location, location, StockStatusEmun.InStock);
-            Stock("M2", "L1", StockStatusEmun.InStock, "M2");
+            foreach (var location in new[] { "L1", "L2", "L3", "L4", "L5" }) Stock("S" + location, location, StockStatusEnum.InStock);
+            Stock("M2", "L1", StockStatusEnum.InStock, "M2");
             Assert.Equal(["SL1"], Pallets(await Get("StockInfo/GetUseableStocks?materielCode=M1")));
         }
 
         [Fact]
         public async Task GetStockSelectViews_GroupsSealedRowsOfMaterialByLocation()
         {
-            Stock("S1", "L1", StockStatusEmun.Sealed);
-            Stock("S2", "L1", StockStatusEmun.Sealed);
-            Stock("S3", "L2", StockStatusEmun.InStock);
-            Stock("S4", "L3", StockStatusEmun.Sealed, "M2");
+            Stock("S1", "L1", StockStatusEnum.Sealed);
+            Stock("S2", "L1", StockStatusEnum.Sealed);
+            Stock("S3", "L2", StockStatusEnum.InStock);
+            Stock("S4", "L3", StockStatusEnum.Sealed, "M2");
             var view = Assert.Single((await Get("StockInfo/GetStockSelectViews?materielCode=M1")).EnumerateArray());
             Assert.Equal(("L1", "S1,S2", 10m), (view.GetProperty("locationCode").GetString(), view.GetProperty("palletCode").GetString(), view.GetProperty("useableQuantity").GetDecimal()));
             using (var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + _file))
@@ -143,10 +143,10 @@ namespace ZalteNix.Tests
         public async Task GetOutboundStocks_TakesWholeLocationsThenNewestPalletAndLeavesResidue()
         {
             Layout();
-            Stock("S1", "L1", StockStatusEmun.InStock, day: 1);
-            Stock("S2", "L1", StockStatusEmun.InStock, day: 2);
-            Stock("S3", "L6", StockStatusEmun.InStock, day: 3);
-            Stock("S4", "L6", StockStatusEmun.InStock, day: 4);
+            Stock("S1", "L1", StockStatusEnum.InStock, day: 1);
+            Stock("S2", "L1", StockStatusEnum.InStock, day: 2);
+            Stock("S3", "L6", StockStatusEnum.InStock, day: 3);
+            Stock("S4", "L6", StockStatusEnum.InStock, day: 4);
             var picked = await Get("StockInfo/GetOutboundStocks?materielCode=M1&needQuantity=3");
             Assert.Equal(["S1", "S2", "S4"], Pallets(picked.GetProperty("stocks")));
             Assert.Equal(0m, picked.GetProperty("residueQuantity").GetDecimal());
@@ -161,7 +161,7 @@ namespace ZalteNix.Tests
             await Inbound("B1", "P1");
             await Inbound("B1", "P1");
             var ids = Rows<Dt_StockInfoDetail>().Select(x => x.Id).ToArray();
-            var stored = Stock("S1", "L1", StockStatusEmun.InStock);
+            var stored = Stock("S1", "L1", StockStatusEnum.InStock);
             Assert.False((await Post("StockInfoDetail/DeleteData", new[] { ids[0], Rows<Dt_StockInfoDetail>().Single(x => x.StockId == stored.Id).Id })).GetProperty("status").GetBoolean());
             Assert.False((await Post("StockInfoDetail/DeleteData", new[] { 99 })).GetProperty("status").GetBoolean());
             Assert.Equal(3, Rows<Dt_StockInfoDetail>().Count);
@@ -177,7 +177,7 @@ namespace ZalteNix.Tests
         [Fact]
         public async Task ExistSerialNumbers_FindsAnyOfTheNumbers()
         {
-            Stock("SN1", "L1", StockStatusEmun.InStock);
+            Stock("SN1", "L1", StockStatusEnum.InStock);
             Assert.True((await Get("StockInfoDetail/ExistSerialNumber?serialNumber=SN1")).GetBoolean());
             Assert.False((await Get("StockInfoDetail/ExistSerialNumber?serialNumber=SN2")).GetBoolean());
             Assert.True((await Post("StockInfoDetail/ExistSerialNumbers", new[] { "SN2", "SN1" })).GetBoolean());
@@ -187,9 +187,9 @@ namespace ZalteNix.Tests
         [Fact]
         public async Task Get_StockInfoDetails_OnlyMovingDetailsOfAnyOrOneBatch()
         {
-            Stock("A", "L1", StockStatusEmun.入库中, day: 1);
-            Stock("B", "L1", StockStatusEmun.出库中, day: 2);
-            Stock("C", "L1", StockStatusEmun.InStock, day: 3);
+            Stock("A", "L1", StockStatusEnum.入库中, day: 1);
+            Stock("B", "L1", StockStatusEnum.出库中, day: 2);
+            Stock("C", "L1", StockStatusEnum.InStock, day: 3);
             Assert.Equal(["A", "B"], (await Get("StockInfoDetail/Get_StockInfoDetails?orderNo=O1")).EnumerateArray().Select(x => x.GetProperty("serialNumber").GetString()));
             Assert.Equal("B", (await Get("StockInfoDetail/Get_StockInfoDetail?orderNo=O1&batchNo=B2")).GetProperty("serialNumber").GetString());
             Assert.Equal(JsonValueKind.Null, (await Get("StockInfoDetail/Get_StockInfoDetail?orderNo=O1&batchNo=B3")).ValueKind);
@@ -198,9 +198,9 @@ namespace ZalteNix.Tests
         [Fact]
         public async Task GetStockInfosByBatchNoCodes_MatchesBatchAndMaterialPairs()
         {
-            Stock("A", "L1", StockStatusEmun.InStock, day: 1);
-            Stock("B", "L1", StockStatusEmun.InStock, "M2", day: 1);
-            Stock("C", "L1", StockStatusEmun.InStock, day: 2);
+            Stock("A", "L1", StockStatusEnum.InStock, day: 1);
+            Stock("B", "L1", StockStatusEnum.InStock, "M2", day: 1);
+            Stock("C", "L1", StockStatusEnum.InStock, day: 2);
             var found = await Post("StockInfoDetail/GetStockInfosByBatchNoCodes", new[] { new { BatchNo = "B1", MaterielCode = "M2" }, new { BatchNo = "B2", MaterielCode = "M1" } });
             Assert.Equal(["B", "C"], found.EnumerateArray().Select(x => x.GetProperty("serialNumber").GetString()));
         }
@@ -209,9 +209,9 @@ namespace ZalteNix.Tests
         public async Task GetPageData_JoinsLocationsAndFiltersOnViewColumns()
         {
             Layout();
-            Stock("S1", "L1", StockStatusEmun.InStock);
-            Stock("S2", "L2", StockStatusEmun.InStock);
-            Stock("S3", "NONE", StockStatusEmun.InStock);
+            Stock("S1", "L1", StockStatusEnum.InStock);
+            Stock("S2", "L2", StockStatusEnum.InStock);
+            Stock("S3", "NONE", StockStatusEnum.InStock);
             Assert.Equal(2, (await Post("StockView/GetPageData", new { })).GetProperty("total").GetInt32());
             var page = await Post("StockView/GetPageData", new { Filter = new Dictionary<string, string> { ["RoadwayNo"] = "R2", ["Bogus"] = "x" } });
             Assert.Equal(["S2"], Pallets(page.GetProperty("rows")));
@@ -220,8 +220,8 @@ namespace ZalteNix.Tests
         [Fact]
         public async Task GetDetailPage_FindsDetailsByNumberOrStringValue()
         {
-            var stock = Stock("S1", "L1", StockStatusEmun.InStock);
-            Stock("S2", "L1", StockStatusEmun.InStock);
+            var stock = Stock("S1", "L1", StockStatusEnum.InStock);
+            Stock("S2", "L1", StockStatusEnum.InStock);
             foreach (object value in new object[] { stock.Id, stock.Id.ToString() })
                 Assert.Equal("S1", (await Post("StockView/GetDetailPage", new { Value = value })).GetProperty("rows")[0].GetProperty("SerialNumber").GetString());
             Assert.Equal(0, (await Post("StockView/GetDetailPage", new { })).GetProperty("total").GetInt32());
