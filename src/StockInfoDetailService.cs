@@ -33,7 +33,7 @@ namespace ZalteNix
             WebResponseContent content = new WebResponseContent();
             try
             {
-                List<Dt_StockInfoDetail> dt_StockInfoDetails = BaseDal.QueryData(x => keys.Contains(x.Id)).ToList();
+                List<Dt_StockInfoDetail> dt_StockInfoDetails = BaseDal.QueryData(x => keys.Contains(x.Id));
                 if (dt_StockInfoDetails == null || dt_StockInfoDetails.Count < 1)
                     throw new Exception("未找到信息");
                 // One detail with a status above 组盘暂存 rejects the whole batch, so no keys are

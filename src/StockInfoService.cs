@@ -67,7 +67,7 @@ namespace ZalteNix
                 {
                     Status = StockStatusEnum.InStock.ObjToInt(),
                     OrderNo = DateTime.Now.ToString("yyMMdd"),
-                    StockId = stockInfo.Id != 0 ? stockInfo.Id : 0,
+                    StockId = stockInfo.Id,
                     MaterielName = materiel.MaterielName,
                     MaterielCode = materiel.MaterielCode,
                     BatchNo = DateTime.Now.ToString("yyMMdd") + "E",
@@ -129,7 +129,7 @@ namespace ZalteNix
                 var stockDetail = new Dt_StockInfoDetail
                 {
                     OrderNo =  inboundOrder?.OrderNo,
-                    StockId =stockInfo.Id!=0 ? stockInfo.Id : 0 ,
+                    StockId =stockInfo.Id,
                     MaterielName = materiel.MaterielName,
                     MaterielCode = materiel.MaterielCode,
                     BatchNo = inboundOrderDetail.BatchNo,
@@ -305,7 +305,7 @@ namespace ZalteNix
             else
             {
                 outboundStocks = stockInfos;
-                needQuantity -= (decimal)(stockInfos.Count());
+                needQuantity -= stockInfos.Count();
             }
             residueQuantity = needQuantity;
             return outboundStocks;
