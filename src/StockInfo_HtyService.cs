@@ -8,8 +8,7 @@ using DORDEBEX_Model.Models;
 namespace ZalteNix
 {
     /// <summary>
-    /// History service for stock headers; the mapper is injected but the shown code does not use
-    /// it.
+    /// History service for stock headers; the mapper is injected but not used.
     /// </summary>
     public class StockInfo_HtyService : ServiceBase<Dt_StockInfo_Hty, IStockInfo_HtyRepository>, IStockInfo_HtyService
     {
