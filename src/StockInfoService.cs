@@ -227,39 +227,31 @@ namespace ZalteNix
         /// <returns></returns>
         public List<StockSelectViewDTO> GetStockSelectViews(string materielCode)
         {
-            try
-            {
-                // Only sealed headers and sealed details of this material are joined, then grouped
-                // by location: pallet codes are joined with commas, quantities are summed, and the
-                // other fields come from the first row.
-                var result = Repository.QueryTabs<Dt_StockInfo, Dt_StockInfoDetail, StockSelectViewDTO>((stockInfo, detail) => stockInfo.Id == detail.StockId,
-                                (stockInfo, detail) => new StockSelectViewDTO
-                                {
-                                    LocationCode = stockInfo.LocationCode,
-                                    MaterielCode = detail.MaterielCode,
-                                    MaterielName = detail.MaterielName,
-                                    PalletCode = stockInfo.PalletCode,
-                                    UseableQuantity = detail.StockQuantity,
-                                    BatchNo = detail.BatchNo
-                                },
-                                a => a.StockStatus == StockStatusEnum.Sealed.ObjToInt(),
-                                b => b.Status == StockStatusEnum.Sealed.ObjToInt() && b.MaterielCode == materielCode,
-                                x => true).GroupBy(x => x.LocationCode).Select(x => new StockSelectViewDTO
-                                {
-                                    LocationCode = x.FirstOrDefault()?.LocationCode ?? "",
-                                    MaterielCode = x.FirstOrDefault()?.MaterielCode ?? "",
-                                    MaterielName = x.FirstOrDefault()?.MaterielName ?? "",
-                                    PalletCode = string.Join(",", x.Select(x => x.PalletCode).ToList()),
-                                    UseableQuantity = x.Sum(x => x.UseableQuantity),
-                                    BatchNo = x.FirstOrDefault()?.BatchNo ?? "",
-                                }).ToList();
-                return result;
-            }
-            catch (Exception)
-            {
-                // A query failure reaches the caller rather than passing as null.
-                throw;
-            }
+            // Only sealed headers and sealed details of this material are joined, then grouped
+            // by location: pallet codes are joined with commas, quantities are summed, and the
+            // other fields come from the first row.
+            var result = Repository.QueryTabs<Dt_StockInfo, Dt_StockInfoDetail, StockSelectViewDTO>((stockInfo, detail) => stockInfo.Id == detail.StockId,
+                            (stockInfo, detail) => new StockSelectViewDTO
+                            {
+                                LocationCode = stockInfo.LocationCode,
+                                MaterielCode = detail.MaterielCode,
+                                MaterielName = detail.MaterielName,
+                                PalletCode = stockInfo.PalletCode,
+                                UseableQuantity = detail.StockQuantity,
+                                BatchNo = detail.BatchNo
+                            },
+                            a => a.StockStatus == StockStatusEnum.Sealed.ObjToInt(),
+                            b => b.Status == StockStatusEnum.Sealed.ObjToInt() && b.MaterielCode == materielCode,
+                            x => true).GroupBy(x => x.LocationCode).Select(x => new StockSelectViewDTO
+                            {
+                                LocationCode = x.FirstOrDefault()?.LocationCode ?? "",
+                                MaterielCode = x.FirstOrDefault()?.MaterielCode ?? "",
+                                MaterielName = x.FirstOrDefault()?.MaterielName ?? "",
+                                PalletCode = string.Join(",", x.Select(x => x.PalletCode).ToList()),
+                                UseableQuantity = x.Sum(x => x.UseableQuantity),
+                                BatchNo = x.FirstOrDefault()?.BatchNo ?? "",
+                            }).ToList();
+            return result;
         }
         /// <summary>
         /// 获取可出库的库存信息
